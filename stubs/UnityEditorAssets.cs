@@ -75,7 +75,6 @@ namespace UnityEditor {
         }
 
         public bool ApplyModifiedPropertiesWithoutUndo() {
-            target.settings = root.DeepClone().AsObject();
             File.WriteAllText(target.metaPath, root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
             return true;
         }
