@@ -441,7 +441,7 @@ namespace VellaNo.Service.TexturePacker
         private byte[] ReadRawTextureData(string path)
         {
             byte[] data = null;
-            using (FileStream fs = new FileStream(path, FileMode.Open))
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 data = new byte[fs.Length];
                 fs.Read(data, 0, (int)fs.Length);

@@ -119,6 +119,8 @@ public class WindowTests : IDisposable
     public void OpenFileAddsAPngAndReplacesOneOfTheSameName()
     {
         Png("other/small.png", 10, 10, (x, y) => 1);
+        // Marked read-only, as version control may leave it: opening only reads it.
+        File.SetAttributes(At("other/small.png"), FileAttributes.ReadOnly);
         string[] screens = Run("click Open Directory", "Assets/img", "click Open File", "other/small.png", "click Open File", "Assets/img/red.png");
 
         Assert.Contains("other/small.png", Sprites(screens[2]).Select(s => s.name));
