@@ -58,7 +58,7 @@ namespace VellaNo.Service.TexturePacker
                 }
 
                 // To avoid filling the editor window we should use GUI.clip
-                GUI.BeginClip(new Rect(TEXTURE_VIEW_BEGIN_X, 30, position.width - (TEXTURE_VIEW_BEGIN_X + SCROLLBAR_WIDTH), m_TextureViewRect.height - 46));
+                GUI.BeginClip(new Rect(TEXTURE_VIEW_BEGIN_X, m_TextureViewRect.yMin, position.width - (TEXTURE_VIEW_BEGIN_X + SCROLLBAR_WIDTH), m_TextureViewRect.height - 46));
                 EditorGUI.DrawTextureTransparent(new Rect(-m_ScrollPosition.x, -m_ScrollPosition.y, m_Texture.width, m_Texture.height), m_Texture);
                 // The selected sprite is shaded, offset by the same scroll as the sheet so the
                 // mark stays over it.
@@ -147,13 +147,12 @@ namespace VellaNo.Service.TexturePacker
                 if (string.Empty != path)
                 {
                     // A file with a .meta beside it is treated as an asset inside the project and
-                    // opened as an existing sheet; the path is cut back to start at "Assets"
-                    // because the importer lookup needs a project-relative path. LastIndexOf
-                    // returns -1 when "Assets" is absent, and Substring then throws.
+                    // opened as an existing sheet; the path is made relative to the project folder
+                    // because the importer lookup needs a project-relative path.
                     if (File.Exists(path + ".meta"))
                     {
                         // Example: "C:/Game/Assets/UI/sheet.png" becomes "Assets/UI/sheet.png".
-                        string filePath = path.Substring(path.LastIndexOf("Assets"));
+                        string filePath = Path.GetRelativePath(Directory.GetCurrentDirectory(), path).Replace('\\', '/');
                         OpenTPTexture(filePath);
                     }
                     else
@@ -197,6 +196,7 @@ namespace VellaNo.Service.TexturePacker
             }
 
             EditorGUI.BeginChangeCheck();
+            EditorGUI.EndChangeCheck();
 
             EditorGUILayout.EndHorizontal();
         }
@@ -295,9 +295,16 @@ namespace VellaNo.Service.TexturePacker
         /// </summary>
         private void CreateRenderTexture()
         {
-            // A new render texture is made on each pack, sized to the packed sheet, and every
-            // placed image is drawn into it.
+            // A new render texture is made on each pack, sized to the packed sheet, cleared to
+            // transparent, and every placed image is drawn into it; the previous one is released.
+            if (null != m_Texture)
+            {
+                m_Texture.Release();
+            }
             m_Texture = new RenderTexture((int)m_TargetTexSize.x, (int)m_TargetTexSize.y, 32);
+            RenderTexture.active = m_Texture;
+            GL.Clear(true, true, Color.clear);
+            RenderTexture.active = null;
             for (int i = 0; i < m_SuccessTexture.Count; ++i)
             {
                 RenderTexture2DToRenderTexture(m_Texture, m_SuccessTexture[i].tex, m_SuccessTexture[i].imgRect);
@@ -558,6 +565,10 @@ namespace VellaNo.Service.TexturePacker
         private void Reset()
         {
             m_TargetTexSize = Vector2.zero;
+            if (null != m_Texture)
+            {
+                m_Texture.Release();
+            }
             m_Texture = null;
             m_SuccessTexture.Clear();
             m_TextureViewRect = new Rect();

@@ -56,6 +56,10 @@ namespace UnityEngine {
             this.b = b;
             this.a = a;
         }
+
+        public static Color clear {
+            get { return new Color(0, 0, 0, 0); }
+        }
     }
 
     public struct Rect {
@@ -127,6 +131,10 @@ namespace UnityEngine {
         public static RenderTexture active;
 
         public RenderTexture(int width, int height, int depth) : base(width, height) {
+        }
+
+        // The pixels are managed memory here: there is no GPU memory to free.
+        public void Release() {
         }
     }
 
@@ -205,6 +213,16 @@ namespace UnityEngine {
 
         public static void LoadPixelMatrix(float left, float right, float bottom, float top) {
             matrix = new Rect(left, bottom, right - left, top - bottom);
+        }
+
+        // Fills the active render texture with the colour; there is no depth buffer.
+        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) {
+            if (clearColor) {
+                RenderTexture target = RenderTexture.active;
+                Color[] colors = new Color[target.width * target.height];
+                Array.Fill(colors, backgroundColor);
+                target.SetPixels(0, 0, target.width, target.height, colors);
+            }
         }
     }
 
