@@ -76,36 +76,36 @@ namespace VellaNo.Service.TexturePacker {
         public TexInfo texInfo = new TexInfo();
         public TexNode left;
         public TexNode right;
-        public bool id;
+        public bool occupied;
         public bool fill;
 
         public void Reset(Rect rc) {
-            id = false;
+            occupied = false;
             texInfo.imgRect = new Rect(rc);
 
             // Children are cleared but kept, so the next Insert reuses them. fill=false makes the
             // root split afresh rather than walk old placements.
-            this._DelCheck();
+            this._ClearChildren();
         }
 
-        void _DelCheck() {
-            _DelNodeChek(left);
-            _DelNodeChek(right);
+        void _ClearChildren() {
+            _ClearNode(left);
+            _ClearNode(right);
         }
 
-        void _DelNodeChek(TexNode node) {
+        void _ClearNode(TexNode node) {
             if (node == null) {
                 return;
             }
             node.fill = false;
-            node.id = false;
+            node.occupied = false;
             node.texInfo.ResetRect();
-            node._DelCheck();
+            node._ClearChildren();
         }
 
         void _Set(float l, float t, float r, float b) {
             texInfo.SetRect(l, t, r, b);
-            id = false;
+            occupied = false;
             fill = true;
         }
 
@@ -120,19 +120,18 @@ namespace VellaNo.Service.TexturePacker {
                 return right.Insert(imgRc);
             }
 
-            // id marks a leaf holding an exact-size image, so nothing else may go into it.
-            if (id) {
+            // occupied marks a leaf holding an exact-size image, so nothing else may go into it.
+            if (occupied) {
                 return null;
             }
 
-            int res = imgRc.Fits(texInfo.imgRect);
-            switch (res) {
+            switch (imgRc.Fits(texInfo.imgRect)) {
                 case 0:
                     return null;
 
                 // Only an exact size match claims a node; a smaller image splits it first.
                 case 3:
-                    id = true;
+                    occupied = true;
                     return this;
             }
 
@@ -267,8 +266,8 @@ namespace VellaNo.Service.TexturePacker {
             int later_fit_index = 0;
             int failed = 0;
             float jump_level = 0;
-            float later_fit_waste = 0;
-            float waste = 0;
+            float later_fit_area = 0;
+            float placed_area = 0;
             bool success = false;
             TexNode node = new TexNode();
             List<TexInfo> list = null;
@@ -287,11 +286,11 @@ namespace VellaNo.Service.TexturePacker {
                         if (best_fit > -1) {
                             break;
                         }
-                        waste = 0;
+                        placed_area = 0;
                         node.Reset(bounds);
                         for (int i = 0; i < list.Count; i++) {
                             if (node.Insert(list[i]) != null) {
-                                waste += list[i].Area();
+                                placed_area += list[i].Area();
                             }
                         }
                         success = true;
@@ -322,8 +321,8 @@ namespace VellaNo.Service.TexturePacker {
                     bounds = new Rect(node.texInfo.imgRect);
                     best_fit = begin;
                 }
-                else if (success && waste > later_fit_waste) {
-                    later_fit_waste = waste;
+                else if (success && placed_area > later_fit_area) {
+                    later_fit_area = placed_area;
                     later_fit_index = begin;
                 }
                 success = false;
