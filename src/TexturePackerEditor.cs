@@ -195,9 +195,6 @@ namespace VellaNo.Service.TexturePacker
                 Reset();
             }
 
-            EditorGUI.BeginChangeCheck();
-            EditorGUI.EndChangeCheck();
-
             EditorGUILayout.EndHorizontal();
         }
 
@@ -237,15 +234,15 @@ namespace VellaNo.Service.TexturePacker
             {
                 return;
             }
-            var chip = path.Split('/');
+            var segments = path.Split('/');
 
-            if (chip.Length < 2)
+            if (segments.Length < 2)
             {
                 return;
             }
             // Sprites are keyed by "folder/file.png", so a file reloaded from the same folder
             // replaces its earlier entry instead of being added twice.
-            var name = chip[chip.Length - 2] + "/" + chip[chip.Length - 1];
+            var name = segments[segments.Length - 2] + "/" + segments[segments.Length - 1];
             foreach (TexInfo item in m_SrcTextureInfo)
             {
                 if (item.imgPath == name)
@@ -261,10 +258,6 @@ namespace VellaNo.Service.TexturePacker
             // matters until loading succeeds.
             Texture2D tex = new Texture2D(TEXTURE_MAX_SIZE, TEXTURE_MAX_SIZE);
             if (!tex.LoadImage(data))
-            {
-                tex = null;
-            }
-            if (null == tex)
             {
                 return;
             }
