@@ -72,8 +72,7 @@ namespace VellaNo.Service.TexturePacker
         }
 
         /// <summary>
-        /// Select the mouse position and delete the function of a picture.
-        /// Clicking on the mouse the picture will select a display,press the delete key to delete the display picture
+        /// Selects the picture under a left click; the Delete key deletes the selected picture.
         /// </summary>
         private void HandleMouseClick()
         {
@@ -199,7 +198,7 @@ namespace VellaNo.Service.TexturePacker
         }
 
         /// <summary>
-        ///  Texture information clouds displayed on the side.
+        ///  Texture information panel displayed on the side.
         ///  Display the number and size of the texture.
         /// </summary>
         private void DoSelectedFrameInspector()
@@ -224,7 +223,7 @@ namespace VellaNo.Service.TexturePacker
         }
 
         /// <summary>
-        /// local texture
+        /// Load a local texture
         /// </summary>
         /// <param name="path">Texture Path</param>
         private void OpenTextureFile(string path)
@@ -272,7 +271,7 @@ namespace VellaNo.Service.TexturePacker
         /// <summary>
         /// Combine Textures
         /// </summary>
-        /// <param name="POT">Square texture and the second power</param>
+        /// <param name="POT">Pack to power-of-two sizes</param>
         private void ProcessTextures(bool POT)
         {
             List<TexInfo> failTexture = new List<TexInfo>();
@@ -284,7 +283,7 @@ namespace VellaNo.Service.TexturePacker
         }
 
         /// <summary>
-        /// Creat render texture
+        /// Create render texture
         /// </summary>
         private void CreateRenderTexture()
         {
@@ -305,7 +304,7 @@ namespace VellaNo.Service.TexturePacker
         }
 
         /// <summary>
-        /// Draw all the success in m_SuccessTexture texture rectTransform
+        /// Draw a texture into a rect of the render texture
         /// </summary>
         /// <param name="rt">The target renderTexture</param>
         /// <param name="srcTex">Source texture</param>
@@ -325,10 +324,10 @@ namespace VellaNo.Service.TexturePacker
         }
 
         /// <summary>
-        /// savePNG
+        /// Save as PNG
         /// </summary>
-        /// <param name="rt">rootRender</param>
-        /// <param name="pngOutPath">pngOutPath</param>
+        /// <param name="rt">Render texture to save</param>
+        /// <param name="pngOutPath">Output path of the PNG</param>
         private void DumpRenderTexture(RenderTexture rt, string pngOutPath)
         {
             // The previous active render target is put back so reading pixels does not change what
@@ -345,7 +344,7 @@ namespace VellaNo.Service.TexturePacker
         }
 
         /// <summary>
-        /// seialized Texrure
+        /// Serialize the sprite import settings
         /// </summary>
         /// <param name="path">Texture Path</param>
         private void SerializeTexture(string path)
